@@ -126,7 +126,8 @@ namespace SimpleLabJack
                 {
                     copyOfData[i] = (double[])data[i].Clone();
                 }
-                BeginInvoke(new Action<double[][]>(UpdateInkersUI), copyOfData);
+                // Wrapped, or the double[][] itself would be taken as the argument list.
+                BeginInvoke(new Action<double[][]>(UpdateInkersUI), new object[] { copyOfData });
                 return;
             }
 
