@@ -15,6 +15,7 @@ namespace SimpleLabJack
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new frmMain());
+            LabJack.Instance().Dispose();
         }
     }
 }
