@@ -1,0 +1,38 @@
+using System.Reflection;
+using System.Windows.Forms;
+using LabJack;
+using Xunit;
+
+namespace SimpleLabJack.Tests
+{
+    /// <summary>
+    /// Runs Program.Main itself, apart from the other tests, and closes its window.
+    /// </summary>
+    public class ExitTests
+    {
+        [Fact]
+        public void Exit_ClearsDecoderPinsAndClosesDevice()
+        {
+            System.Environment.SetEnvironmentVariable("LJM_DEVICE_FILE", ProgramRun.WriteDeviceFile());
+            var closer = new Timer { Interval = 500 };
+            closer.Tick += (sender, e) =>
+            {
+                closer.Stop();
+                LabJack.Instance().SetDecoderInputs(5);
+                Application.OpenForms[0].Close();
+            };
+            closer.Start();
+            typeof(frmMain).Assembly.EntryPoint.Invoke(null, null);
+            closer.Dispose();
+
+            int handle = (int)typeof(LabJack).GetField("_LJHandle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LabJack.Instance());
+            double state = -1;
+            Assert.Throws<LJM.LJMException>(() => LJM.eReadName(handle, "DIO_STATE", ref state));
+            int newHandle = 0;
+            LJM.OpenS("ANY", "ETHERNET", "470011410", ref newHandle);
+            LJM.eReadName(newHandle, "DIO_STATE", ref state);
+            LJM.Close(newHandle);
+            Assert.Equal(0, state);
+        }
+    }
+}
