@@ -29,6 +29,7 @@ namespace SimpleLabJack
 
 
         private Thread _streamingThread;
+        private Thread _decoderThread;
         private AutoResetEvent _exitThread = new AutoResetEvent(false);
 
         private LabJack()
@@ -73,6 +74,7 @@ namespace SimpleLabJack
             Thread thread = new Thread(SetDecoderInputsThread);
             thread.IsBackground = true;
             thread.Start();
+            _decoderThread = thread;
             return byteBuilder.ToString();
         }
 
@@ -99,6 +101,11 @@ namespace SimpleLabJack
         /// </summary>
         public void Dispose()
         {
+            // Stops the decoder thread first, once it has pulsed what is queued, so that it
+            // writes nothing to a closed handle.
+            _exitThreadEvent.Set();
+            if (_decoderThread != null)
+                _decoderThread.Join();
             // Closes the connection to the LabJack.
             if (_LJHandle != 0)
             {
@@ -106,7 +113,6 @@ namespace SimpleLabJack
                 SetDecoderInputs(0);
                 LJM.Close(_LJHandle);
             }
-            _exitThreadEvent.Set();
         }
 
         #region StreamingParameters

@@ -19,11 +19,19 @@ namespace SimpleLabJack.Tests
             {
                 closer.Stop();
                 LabJack.Instance().SetDecoderInputs(5);
+                // Pulses still queued when the window closes.
+                for (byte value = 1; value <= 20; value++)
+                    LabJack.Instance().SetDecoderInputsAsync(value);
                 Application.OpenForms[0].Close();
             };
             closer.Start();
+            var output = new System.IO.StringWriter();
+            var oldOut = System.Console.Out;
+            System.Console.SetOut(System.IO.TextWriter.Synchronized(output));
             typeof(frmMain).Assembly.EntryPoint.Invoke(null, null);
+            System.Console.SetOut(oldOut);
             closer.Dispose();
+            Assert.Contains("DIO_STATE=40" + System.Environment.NewLine, output.ToString());
 
             int handle = (int)typeof(LabJack).GetField("_LJHandle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LabJack.Instance());
             double state = -1;
