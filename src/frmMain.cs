@@ -150,7 +150,8 @@ namespace SimpleLabJack
                     if (ainIndex == 24)
                         continue;
                     double refVolt = referenceValues[ainIndex];
-                    if (Math.Abs(dblPressure - refVolt) > 5)
+                    // Once Offline, a later channel or a read still queued raises no alarm.
+                    if (chkOnline.Checked && Math.Abs(dblPressure - refVolt) > 5)
                     {
                         string strTime = DateTime.Now.ToString();
                         // Unchecking Online stops streaming through chkOnline_CheckedChanged
@@ -161,6 +162,9 @@ namespace SimpleLabJack
                         lblWrongCount.Text = _wrongValueCount.ToString();
                     }
                 }//channels in an inker
+                // No decoder pulses once streaming has stopped.
+                if (!chkOnline.Checked)
+                    continue;
                 // Inker 0 gives 1 then 3, inker 1 gives 5 then 7, and so on; each is queued and
                 // pulsed for 10 ms by the decoder thread.
                 byte value = (byte)(inkerIndex * 4 + 1); //1, 5, 9, 13 --> 0001, 0101, 1001, 1101

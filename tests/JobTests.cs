@@ -60,13 +60,19 @@ namespace SimpleLabJack.Tests
         [Fact]
         public void WrongReading_GoesOfflineAndCountsIt()
         {
-            using (var run = new ProgramRun("AIN1=1"))
+            using (var run = new ProgramRun("AIN1=1", "AIN2=1"))
             {
                 ((CheckBox)run["chkOnline"]).Checked = true;
                 Assert.True(ProgramRun.Pump(() => run.MessageBoxes.Count > 0, 5000));
                 Assert.StartsWith("ainIndex = 1 = 20.000, ", run.MessageBoxes[0]);
                 Assert.False(((CheckBox)run["chkOnline"]).Checked);
                 Assert.True(ProgramRun.Pump(() => run["lblWrongCount"].Text != "0", 1000));
+                // Once Offline, neither the other wrong channel nor a read still queued raises an
+                // alarm, and no decoder pulse follows.
+                ProgramRun.Pump(() => false, 2000);
+                Assert.Single(run.MessageBoxes);
+                Assert.Equal("1", run["lblWrongCount"].Text);
+                Assert.Equal(new[] { 0, 38, 0 }, run.DecoderValues);
             }
         }
 
