@@ -115,6 +115,12 @@ namespace SimpleLabJack
             }
         }
 
+        private void frmMain_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            // Stops streaming and detaches this view before the window and the device go.
+            chkOnline.Checked = false;
+        }
+
         private void UpdateInkersUI(double[][] data)
         {
             // Called from the streaming thread; the data is deep-copied because the shared arrays
