@@ -169,13 +169,15 @@ namespace SimpleLabJack
             }
             catch (LJM.LJMException e)
             {
-                // Settings cannot be written while a stream runs, so the stream is stopped and the
-                // write retried once; other errors are swallowed.
+                // Settings cannot be written while a stream runs, so the stream and its reader
+                // thread are stopped and the write retried once; other errors are passed on.
                 if (e.Message == "STREAM_IS_ACTIVE")
                 {
-                    StopStreaming();
+                    StopStreamingWithViews();
                     LJM.eWriteNames(_LJHandle, aNames.Length, aNames, aValues, ref errorAddress);
                 }
+                else
+                    throw;
             }
         }
 
