@@ -300,8 +300,9 @@ namespace SimpleLabJack
                     }
                     catch (Exception ex)
                     {
-                        // A persistent error shows a message box on every loop pass.
+                        // A read error is shown once and ends the loop.
                         MessageBox.Show(ex.ToString());
+                        break;
                     }
                 }//while(true)
 
