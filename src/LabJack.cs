@@ -30,7 +30,7 @@ namespace SimpleLabJack
 
         private Thread _streamingThread;
         private Thread _decoderThread;
-        private AutoResetEvent _exitThread = new AutoResetEvent(false);
+        private AutoResetEvent _exitStreamingThreadEvent = new AutoResetEvent(false);
 
         private LabJack()
         {
@@ -64,18 +64,18 @@ namespace SimpleLabJack
 
             LJM.GetHandleInfo(_LJHandle, ref devType, ref connType, ref serNum, ref ipAddr, ref portOrPipe, ref numPackets);
             LJM.NumberToIP(ipAddr, ref strIPAddress);
-            StringBuilder byteBuilder = new StringBuilder();
-            byteBuilder.AppendLine("Opened a LabJack with Device type: " + devType + ", Connection type: " + connType + ",");
-            byteBuilder.AppendLine("Serial number: " + serNum + ", IP address: " + strIPAddress + ", Port: " + portOrPipe + ",");
-            byteBuilder.AppendLine("Max bytes per MB: " + numPackets);
+            StringBuilder infoBuilder = new StringBuilder();
+            infoBuilder.AppendLine("Opened a LabJack with Device type: " + devType + ", Connection type: " + connType + ",");
+            infoBuilder.AppendLine("Serial number: " + serNum + ", IP address: " + strIPAddress + ", Port: " + portOrPipe + ",");
+            infoBuilder.AppendLine("Max bytes per MB: " + numPackets);
 
             // The decoder thread starts only after a successful open and stops when Dispose sets
-            // _exitThreadEvent.
+            // _exitDecoderThreadEvent.
             Thread thread = new Thread(SetDecoderInputsThread);
             thread.IsBackground = true;
             thread.Start();
             _decoderThread = thread;
-            return byteBuilder.ToString();
+            return infoBuilder.ToString();
         }
 
         public bool IsOpen
@@ -103,7 +103,7 @@ namespace SimpleLabJack
         {
             // Stops the decoder thread first, once it has pulsed what is queued, so that it
             // writes nothing to a closed handle.
-            _exitThreadEvent.Set();
+            _exitDecoderThreadEvent.Set();
             if (_decoderThread != null)
                 _decoderThread.Join();
             // Closes the connection to the LabJack.
@@ -268,7 +268,7 @@ namespace SimpleLabJack
         /// </summary>
         public void StartStreamingWithViews()
         {
-            _exitThread.Reset();
+            _exitStreamingThreadEvent.Reset();
             int deviceScanBacklog = 0;
             int lJMScanBacklog = 0;
 
@@ -284,7 +284,7 @@ namespace SimpleLabJack
                 {
                     // Checked between reads, so a stop waits up to one full read before the loop
                     // exits.
-                    if (_exitThread.WaitOne(0))
+                    if (_exitStreamingThreadEvent.WaitOne(0))
                         break;
                     try
                     {
@@ -313,7 +313,7 @@ namespace SimpleLabJack
 
         public void StopStreamingWithViews()
         {
-            _exitThread.Set();
+            _exitStreamingThreadEvent.Set();
             // Waits at most 5 s; the stream is stopped regardless.
             if (_streamingThread != null)
                 _streamingThread.Join(5000);
@@ -386,7 +386,7 @@ namespace SimpleLabJack
         }
 
         private FIFO<byte> _fifo = new FIFO<byte>(512);
-        private AutoResetEvent _exitThreadEvent = new AutoResetEvent(false);
+        private AutoResetEvent _exitDecoderThreadEvent = new AutoResetEvent(false);
 
 
         public void SetDecoderInputsAsync(byte value)
@@ -398,7 +398,7 @@ namespace SimpleLabJack
         {
             WaitHandle[] waitHandles = new WaitHandle[]{
                 _fifo.ItemAddedEvent,
-                _exitThreadEvent
+                _exitDecoderThreadEvent
             };
             bool exit = false;
             while (!exit)
