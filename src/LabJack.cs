@@ -71,10 +71,9 @@ namespace SimpleLabJack
 
             // The decoder thread starts only after a successful open and stops when Dispose sets
             // _exitDecoderThreadEvent.
-            Thread thread = new Thread(SetDecoderInputsThread);
-            thread.IsBackground = true;
-            thread.Start();
-            _decoderThread = thread;
+            _decoderThread = new Thread(SetDecoderInputsThread);
+            _decoderThread.IsBackground = true;
+            _decoderThread.Start();
             return infoBuilder.ToString();
         }
 
@@ -89,8 +88,7 @@ namespace SimpleLabJack
         public static double GetLJMVersion()
         {
             double LJMversion = 0;
-            string LJMVERSION = "LJM_LIBRARY_VERSION";
-            LJM.ReadLibraryConfigS(LJMVERSION, ref LJMversion);
+            LJM.ReadLibraryConfigS("LJM_LIBRARY_VERSION", ref LJMversion);
             return LJMversion;
         }
 
@@ -217,7 +215,7 @@ namespace SimpleLabJack
             get
             {
                 // 2500 Hz / 3000 scans gives about 0.83 reads per second.
-                return 1 / ((_numOfScans / _scanRateHz));
+                return 1 / (_numOfScans / _scanRateHz);
             }
         }
 
