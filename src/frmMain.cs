@@ -88,7 +88,7 @@ namespace SimpleLabJack
                 // 3000 scans at 2500 Hz means one read every 1.2 s per channel.
                 int numOfScans = 3000;
                 double scanRateHz = 2500;
-                LabJack.Instance().StreamConfiguration((uint)numOfScans, (double)scanRateHz);
+                LabJack.Instance().StreamConfiguration((uint)numOfScans, scanRateHz);
 
                 double LJMVersion = LabJack.GetLJMVersion();
                 string appVersion =
@@ -173,7 +173,7 @@ namespace SimpleLabJack
                     continue;
                 // Inker 0 gives 1 then 3, inker 1 gives 5 then 7, and so on; each is queued and
                 // pulsed for 10 ms by the decoder thread.
-                byte value = (byte)(inkerIndex * 4 + 1); //1, 5, 9, 13 --> 0001, 0101, 1001, 1101
+                byte value = (byte)(inkerIndex * MOTOR_CTRL_BITS_PER_INKER + 1); //1, 5, 9, 13 --> 0001, 0101, 1001, 1101
                 LabJack.Instance().SetDecoderInputsAsync(value);
                 LabJack.Instance().SetDecoderInputsAsync((byte)(value + 2));
 
@@ -210,7 +210,7 @@ namespace SimpleLabJack
             // Re-sorts the whole buffer on every call, i.e. once per inker.
             labjack.GetSortedAData(out data);
             int absoluteIndex = inkerIndex * MOTOR_CTRL_BITS_PER_INKER;
-            values = new double[4];
+            values = new double[MOTOR_CTRL_BITS_PER_INKER];
             for (int i = 0; i < MOTOR_CTRL_BITS_PER_INKER; i++)
             {
                 double[] values3000;
