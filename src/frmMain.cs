@@ -9,7 +9,7 @@ namespace SimpleLabJack
 {
     public partial class frmMain : Form, IView
     {
-        private int NUM_OF_CHANNELS;
+        private int _numOfChannels;
 
 
         private Label[] _dataLabels;
@@ -26,9 +26,9 @@ namespace SimpleLabJack
             var channelNames = LabJack.GetChannelNames();
             // The channel list fixes how many label rows are built and how many inkers
             // UpdateInkersUI walks; 28 names give 7 inkers of 4.
-            NUM_OF_CHANNELS = channelNames.Count;
-            _dataLabels = new Label[NUM_OF_CHANNELS];
-            for (int i = 0; i < NUM_OF_CHANNELS; i++)
+            _numOfChannels = channelNames.Count;
+            _dataLabels = new Label[_numOfChannels];
+            for (int i = 0; i < _numOfChannels; i++)
             {
                 var lbl = new Label();
                 lbl.BorderStyle = BorderStyle.None;
@@ -143,7 +143,7 @@ namespace SimpleLabJack
             {100, 0, 66, 66, 0, 100, 0, 100, 0, 100, 0 ,100, 0, 100, 0, 100, 0, 100, 0, 100, 0, 100, 0, 100, 0,500, 520, 540};
 
             int numOfchPerInkers = 4;
-            int numOfInkers = NUM_OF_CHANNELS / numOfchPerInkers;
+            int numOfInkers = _numOfChannels / numOfchPerInkers;
             for (int inkerIndex = 0; inkerIndex < numOfInkers; inkerIndex++)
             {
                 for (int chIndex = 0; chIndex < numOfchPerInkers; chIndex++)
@@ -155,9 +155,9 @@ namespace SimpleLabJack
                     // Index 24 is the STR_CNT channel, which has no fixed reference.
                     if (ainIndex == 24)
                         continue;
-                    double refVolt = referenceValues[ainIndex];
+                    double refPressure = referenceValues[ainIndex];
                     // Once Offline, a later channel or a read still queued raises no alarm.
-                    if (chkOnline.Checked && Math.Abs(dblPressure - refVolt) > 5)
+                    if (chkOnline.Checked && Math.Abs(dblPressure - refPressure) > 5)
                     {
                         string strTime = DateTime.Now.ToString();
                         // Unchecking Online stops streaming through chkOnline_CheckedChanged
@@ -213,10 +213,10 @@ namespace SimpleLabJack
             values = new double[MOTOR_CTRL_BITS_PER_INKER];
             for (int i = 0; i < MOTOR_CTRL_BITS_PER_INKER; i++)
             {
-                double[] values3000;
-                labjack.GetRowData(data, out values3000, absoluteIndex);//returns ADC volts
+                double[] channelVolts;
+                labjack.GetRowData(data, out channelVolts, absoluteIndex);//returns ADC volts
 
-                List<double> selectedPressureValues = new List<double>(values3000);
+                List<double> selectedPressureValues = new List<double>(channelVolts);
                 // Values below -9998 are dropped as invalid samples before averaging.
                 selectedPressureValues.RemoveAll(x => x < -9998);
 
@@ -258,22 +258,22 @@ namespace SimpleLabJack
 
         private void btnDump_Click(object sender, EventArgs e)
         {
-            double[,] _aData;
-            LabJack.Instance().GetSortedAData(out _aData);
+            double[,] sortedAData;
+            LabJack.Instance().GetSortedAData(out sortedAData);
             // All rows but the last two are scaled to psi; the last two are written raw.
-            for (int i = 0; i < _aData.GetLength(0) - 2; i++)
+            for (int i = 0; i < sortedAData.GetLength(0) - 2; i++)
             {
-                for (int j = 0; j < _aData.GetLength(1); j++)
+                for (int j = 0; j < sortedAData.GetLength(1); j++)
                 {
-                    Trace.WriteLine(i + "," + j + " " + (_aData[i, j] * 20).ToString("N3"));
+                    Trace.WriteLine(i + "," + j + " " + (sortedAData[i, j] * 20).ToString("N3"));
                 }
 
             }
-            for (int i = _aData.GetLength(0) - 2; i < _aData.GetLength(0); i++)
+            for (int i = sortedAData.GetLength(0) - 2; i < sortedAData.GetLength(0); i++)
             {
-                for (int j = 0; j < _aData.GetLength(1); j++)
+                for (int j = 0; j < sortedAData.GetLength(1); j++)
                 {
-                    Trace.WriteLine(i + "," + j + " " + (_aData[i, j]).ToString("N3"));
+                    Trace.WriteLine(i + "," + j + " " + sortedAData[i, j].ToString("N3"));
                 }
 
             }
